@@ -1,0 +1,20 @@
+using System.CodeDom.Compiler;
+using System.Configuration;
+
+namespace EyeshotTools.Properties
+{
+    [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "10.0.0.0")]
+    internal sealed class Settings : ApplicationSettingsBase
+    {
+        private static Settings defaultInstance = (Settings)SettingsBase.Synchronized(new Settings());
+
+        public Settings()
+        {
+        }
+
+        public static Settings Default()
+        {
+            return defaultInstance;
+        }
+    }
+}
