@@ -261,8 +261,8 @@ public sealed class ProjectInfo
     internal void SetVersion(string version)
     {
         Version = version;
-        SetSourcePath(VersionHelper.zk(Version));
-        SetBuildOutput(VersionHelper.jl(Version));
+        SetSourcePath(VersionHelper.GetPreviousVersion(Version));
+        SetBuildOutput(VersionHelper.GetNextVersion(Version));
     }
 
     internal void Analyze()

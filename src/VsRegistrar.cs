@@ -377,6 +377,7 @@ internal sealed class VsRegistrar
 
     internal enum RegistrationMode
     {
+        None = 0,
         Install = 1,
         Uninstall = 2,
         InstallGac = 3,

@@ -84,7 +84,7 @@ namespace App.Views
 
             VersionHelper.PlatformType platform = VersionHelper.DetectKeyPlatform(inputPath);
             // An unknown platform stops the run before any file is found or touched.
-            if (platform == VersionHelper.PlatformType.Unknown)
+            if (platform == VersionHelper.PlatformType.None)
             {
                 await VersionHelper.ShowMessageAsync(
                     StringResolver.GetString(-646520301),
@@ -122,7 +122,7 @@ namespace App.Views
 
             var quoteCommentedFiles = new List<string>();
             // Platform-specific lists are taken whole; anything not WinForms here is WPF, since
-            // Unknown returned above.
+            // None returned above.
             quoteCommentedFiles.AddRange(platform == VersionHelper.PlatformType.WinForms ? winFormsQuoteFiles : wpfQuoteFiles);
 
             var slashCommentedFiles = new List<string>();

@@ -152,7 +152,7 @@ namespace App.Views
                         {
                             if (registrar.Mode == VsRegistrar.RegistrationMode.None)
                             {
-                                registrar.Mode = VsRegistrar.RegistrationMode.Update;
+                                registrar.Mode = VsRegistrar.RegistrationMode.InstallGac;
                             }
                             else
                             {
@@ -163,7 +163,7 @@ namespace App.Views
                         {
                             if (registrar.Mode == VsRegistrar.RegistrationMode.None)
                             {
-                                registrar.Mode = VsRegistrar.RegistrationMode.Check;
+                                registrar.Mode = VsRegistrar.RegistrationMode.UninstallGac;
                             }
                             else
                             {

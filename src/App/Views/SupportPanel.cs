@@ -384,6 +384,11 @@ namespace App.Views
 			System.Windows.Forms.Application.DoEvents();
 		}
 
+		private static bool IsStatusLink(Inline inline)
+		{
+			return inline is Hyperlink;
+		}
+
 		private string GetLicenseKey()
 		{
 			// Keys are compared and sent in upper case, so cache hits and the ticket field do not
@@ -911,6 +916,11 @@ namespace App.Views
 			}
 		}
 
+		private static bool IsCollaboratorAddress(string address)
+		{
+			return VersionHelper.IsValidEmail(address);
+		}
+
 		private void SaveContactDetails()
 		{
 			if (!this.IsReady)
@@ -987,6 +997,14 @@ namespace App.Views
 				}
 				return false;
 			}
+		}
+
+		/// <summary>
+		/// An unreachable address throws here, which the caller counts as offline.
+		/// </summary>
+		private static void ProbeConnection(WebRequest request)
+		{
+			request.GetResponse().Close();
 		}
 
 		private async void ShowConnectionError()
@@ -1372,6 +1390,32 @@ namespace App.Views
 		private void RefreshOnDispatcher()
 		{
 			this.Refresh();
+		}
+
+		private enum PanelMode
+		{
+			Unverified,
+			Valid,
+			NoOwner,
+			OwnerMismatch,
+			GracePeriod,
+			Expired,
+			Offline
+		}
+
+		private enum AccountState
+		{
+			Default,
+			NotLoaded,
+			BothEnabled
+		}
+
+		private enum MessageKind
+		{
+			Info,
+			Success,
+			Error,
+			Timeout
 		}
 	}
 }

@@ -701,6 +701,11 @@ namespace App.Views
 			return PluginHost.PluginFolderName.Substring(2, 2);
 		}
 
+		internal static string EscapePath(string text)
+		{
+			return Uri.EscapeDataString(text);
+		}
+
 		internal static bool IsValidProductKey(string key)
 		{
 			if (key.Length == KeyLength)
