@@ -344,18 +344,18 @@ public sealed class ProjectInfo
                         {
                             guidPackageaccessible = true;
 
-                            int i = line.IndexOf("=", StringComparison.InvariantCultureIgnoreCase);
-                            // The end is placed 4 past the start of the closing quote and
-                            // semicolon; if that pair is missing IndexOf gives -1, so the end
-                            // becomes 3 and Substring throws.
-                            int j = line.IndexOf("\";", StringComparison.InvariantCultureIgnoreCase) + 4;
+                            int i = line.IndexOf("\"", StringComparison.InvariantCultureIgnoreCase);
+                            // The path runs from the opening quote to the closing quote and
+                            // semicolon; if that pair is missing IndexOf gives -1 and Substring
+                            // throws.
+                            int j = line.IndexOf("\";", StringComparison.InvariantCultureIgnoreCase);
 
                             file = line.Substring(i + 1, j - i - 1);
                             folder = string.Empty;
 
                             // A value such as @"..\..\bin\Pkg.dll" starts from the source file's
                             // folder and climbs one parent for each leading ..\ segment.
-                            if (file.StartsWith(@"@""..\"))
+                            if (file.StartsWith(@"..\"))
                             {
                                 // consideriamo che il progetto abbia una
                                 // struttura di folder multipla
@@ -366,11 +366,10 @@ public sealed class ProjectInfo
                                     throw new Exception(string.Format(@"Non è stato trovato il seguente percorso: {0}. Effettuare un nuovo G&S", folder));
                                 }
 
-                                while (file.StartsWith(@"@""..\"))
+                                while (file.StartsWith(@"..\"))
                                 {
-                                    // Removing 3 characters from the start of @"..\ takes off the
-                                    // @".. prefix rather than the ..\ segment, so the next test
-                                    // sees a different text.
+                                    // Each pass takes off one leading ..\ segment and climbs one
+                                    // folder.
                                     file = file.Remove(0, 3);
                                     folder = Directory.GetParent(folder).FullName;
 

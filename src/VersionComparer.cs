@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 public sealed class VersionComparer : IComparer<string>
@@ -10,15 +11,21 @@ public sealed class VersionComparer : IComparer<string>
     }
 
     /// <summary>
-    /// Compares the digit strings as single ints, so "1.10" (110) sorts after "1.9" (19), but "2.0"
-    /// (20) sorts before "1.10" (110). Throws on null, on strings with no digits, and when the
-    /// digits exceed int range.
+    /// Compares the versions number by number, so "1.9" sorts before "1.10" and "1.10" before
+    /// "2.0"; where one is a prefix of the other, the shorter sorts first. Throws on null and when
+    /// a number exceeds int range.
     /// </summary>
     public int Compare(string x, string y)
     {
-        int result = int.Parse(RemoveSeparators(x));
-        int result2 = int.Parse(RemoveSeparators(y));
-        return result.CompareTo(result2);
+        int[] left = ParseNumbers(x);
+        int[] right = ParseNumbers(y);
+        for (int i = 0; i < left.Length && i < right.Length; i++)
+        {
+            int result = left[i].CompareTo(right[i]);
+            if (result != 0)
+                return result;
+        }
+        return left.Length.CompareTo(right.Length);
     }
     #endregion
 
@@ -28,5 +35,7 @@ public sealed class VersionComparer : IComparer<string>
     /// Splitting on every non-digit and joining drops the separators, e.g. "1.2.10" becomes "1210".
     /// </summary>
     public static string RemoveSeparators(string str) => string.Join(null, Regex.Split(str, "[^\\d]"));
+
+    private static int[] ParseNumbers(string version) => Regex.Matches(version, "\\d+").Cast<Match>().Select(m => int.Parse(m.Value)).ToArray();
     #endregion
 }
