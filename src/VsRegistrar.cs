@@ -85,7 +85,7 @@ internal sealed class VsRegistrar
         // LoadFrom locks the file for the life of the process, so the assembly cannot be rebuilt
         // while this tool is running.
         Assembly assembly = Assembly.LoadFrom(this.AssemblyPath);
-        string vsRootFramework = GetVsRootFramework(vsVersion) + @"Packages\";
+        string vsRootFramework = GetVsRootFramework(vsVersion) + @"\Packages\";
         List<string> packagesFolder = GetVsUserPackagesFolder(vsVersion, @"Packages\");
         // CreateSubKey creates the Packages key if it is absent, so install works on a machine
         // where nothing was registered yet; writing under HKLM needs elevated rights.
@@ -117,7 +117,7 @@ internal sealed class VsRegistrar
             return;
         }
         Assembly assembly = Assembly.LoadFrom(this.AssemblyPath);
-        string vsRootFramework = GetVsRootFramework(vsVersion) + @"Packages\";
+        string vsRootFramework = GetVsRootFramework(vsVersion) + @"\Packages\";
         List<string> packagesFolder = GetVsUserPackagesFolder(vsVersion, @"Packages\");
         RegistryKey packageLocation = Registry.LocalMachine.OpenSubKey(vsRootFramework, true);
         if (packageLocation != null)
@@ -236,8 +236,10 @@ internal sealed class VsRegistrar
         string[] projects = registryKey.GetSubKeyNames();
         foreach (string project in projects)
         {
-            // The trailing comma after the name stops "Pkg" from matching "PkgExtra".
-            if (project.Contains(assemblyName + ",") && project.Contains(assemblyKey) && project.Contains(assemblyVersion))
+            // The trailing comma after the name stops "Pkg" from matching "PkgExtra". Registry key
+            // names compare without case, so the match does too.
+            string key = project.ToLowerInvariant();
+            if (key.Contains((assemblyName + ",").ToLowerInvariant()) && key.Contains(assemblyKey.ToLowerInvariant()) && key.Contains(assemblyVersion.ToLowerInvariant()))
             {
                 registryKey.DeleteSubKey(project);
                 Log(string.Concat(StringResolver.GetString(-646538225), project, StringResolver.GetString(-646537506), registryKey.ToString()));
