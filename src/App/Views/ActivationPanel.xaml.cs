@@ -34,18 +34,19 @@ namespace App.Views
         {
             _platform = platform;
             PlatformLabel.Content = platform.ToString();
-            var stored = new Tuple<string, string>(string.Empty, string.Empty);
             using (RegistryKey registryKey = VersionHelper.OpenOrCreateSubKey(Registry.CurrentUser, false))
             {
                 string storedKey = registryKey?.GetValue(_platform + "Key") as string;
-                if (!string.IsNullOrEmpty(storedKey))
+                if (string.IsNullOrEmpty(storedKey))
                 {
-                    stored = new Tuple<string, string>(storedKey, registryKey.GetValue(_platform + "Value") as string ?? string.Empty);
+                    KeyTextBox.Text = key;
+                    ValueTextBox.Text = value;
+                    return new Tuple<string, string>(string.Empty, string.Empty);
                 }
+                KeyTextBox.Text = storedKey;
+                ValueTextBox.Text = registryKey.GetValue(_platform + "Value") as string ?? string.Empty;
+                return new Tuple<string, string>(KeyTextBox.Text, ValueTextBox.Text);
             }
-            KeyTextBox.Text = string.IsNullOrEmpty(stored.Item1) ? key : stored.Item1;
-            ValueTextBox.Text = string.IsNullOrEmpty(stored.Item1) ? value : stored.Item2;
-            return stored;
         }
 
         /// <summary>
