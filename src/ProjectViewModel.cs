@@ -101,8 +101,8 @@ public sealed class ProjectViewModel : ObservableObject
             var workdir = dir;
             var filesExtensions = new List<string>();
             // Both .sln and .project files are collected, one ProjectInfo per file.
-            filesExtensions.Add("*.sln");
-            filesExtensions.Add("*.project");
+            filesExtensions.Add(".sln");
+            filesExtensions.Add(".project");
 
             var files = VersionHelper.FindFilesRecursive(workdir, filesExtensions);
             
