@@ -394,7 +394,7 @@ public sealed class ProjectInfo
                                 else
                                 {
                                     // il file assembly si trova nella cartella successiva
-                                    folder = Directory.GetParent(file).FullName;
+                                    folder = Directory.GetParent(fileDirectory).FullName;
                                 }
                             }
 
@@ -410,7 +410,7 @@ public sealed class ProjectInfo
                                 throw new Exception(string.Format(@"Non è stato trovato il seguente file: {0}. Effettuare un nuovo G&S", dll));
                             }
 
-                            AssemblyName name = Assembly.LoadFile(dll).GetName();
+                            AssemblyName name = AssemblyName.GetAssemblyName(dll);
                             int major = name.Version.Major;
                             int minor = name.Version.Minor;
 

@@ -32,6 +32,7 @@ public sealed class ProjectInfoTests : IDisposable
     [Theory]
     [InlineData("", "", "src")]
     [InlineData(@"..\", "", "")]
+    [InlineData("", "", "")]
     [InlineData("", "    [NameValueAttribute (\"Wpf\")]", "src")]
     public void AnalyzeReadsThePackageThatTheRegistrationNames(string climb, string between, string packageFolder)
     {
@@ -54,6 +55,7 @@ public sealed class ProjectInfoTests : IDisposable
         Assert.Equal("12", info.GetBuildOutput());
         Assert.Equal("C#", info.LanguageName);
         Assert.Equal(between.Length > 0 ? App.Views.VersionHelper.PlatformType.WPF : App.Views.VersionHelper.PlatformType.WinForms, info.Platform);
+        Assert.DoesNotContain(AppDomain.CurrentDomain.GetAssemblies(), assembly => !assembly.IsDynamic && assembly.Location.EndsWith(package));
     }
 
     [Fact]
