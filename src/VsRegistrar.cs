@@ -191,8 +191,8 @@ internal sealed class VsRegistrar
             default:
                 throw new ApplicationException($"Unknown version selected: {version}");
         }
-        // The key opened here is never closed, so it stays open until it is collected.
-        return Registry.ClassesRoot.OpenSubKey(folder) != null;
+        using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(folder))
+            return key != null;
     }
 
     /// <summary>
@@ -290,11 +290,11 @@ internal sealed class VsRegistrar
     private List<string> GetVsUserPackagesFolder(VisualStudioVersion vsVersion, string folder)
     {
         List<string> userPackagesFolder = new List<string>();
-        // The 2012 to 2015 per-user path is taken from GetSdk with no registry prefix, so it is a
-        // relative key directly under HKCU, such as "v8.0APackages\".
+        // The 2012 to 2015 per-user path is the version's hive under HKCU, such as
+        // "SOFTWARE\Microsoft\VisualStudio\11.0\Packages\".
         if (vsVersion == VisualStudioVersion.VisualStudio2012 || vsVersion == VisualStudioVersion.VisualStudio2013 || vsVersion == VisualStudioVersion.VisualStudio2015)
         {
-            userPackagesFolder.Add(GetSdk(vsVersion) + @"Packages\");
+            userPackagesFolder.Add(GetVsRootFramework(vsVersion).Replace(@"Wow6432Node\", string.Empty) + @"\" + folder);
         }
         else if (vsVersion == VisualStudioVersion.VisualStudio2017 || vsVersion == VisualStudioVersion.VisualStudio2019)
         {
@@ -303,8 +303,8 @@ internal sealed class VsRegistrar
             string visualStudioKey = @"SOFTWARE\Microsoft\VisualStudio\";
             using (RegistryKey hkCU = Registry.CurrentUser.OpenSubKey(visualStudioKey))
             {
-                // If the HKCU Visual Studio key does not exist, hkCU is null and this throws.
-                string[] appSubKeys = hkCU.GetSubKeyNames();
+                // If the HKCU Visual Studio key does not exist, there are no per-user hives.
+                string[] appSubKeys = hkCU?.GetSubKeyNames() ?? new string[0];
                 string match = string.Empty;
                 switch (vsVersion)
                 {
@@ -333,8 +333,7 @@ internal sealed class VsRegistrar
 
 
     /// <summary>
-    /// Only versions up to 2015 have an entry; 2017 and 2019 throw here, and the only caller never
-    /// passes them.
+    /// Only versions up to 2015 have an entry; 2017 and 2019 throw here.
     /// </summary>
     private string GetSdk(VisualStudioVersion vsVersion)
     {

@@ -26,6 +26,9 @@ public sealed class VsRegistrarTests : IDisposable
         Registry.ClassesRoot.DeleteSubKeyTree(DteKey, false);
         Registry.CurrentUser.DeleteSubKeyTree(userHive, false);
         Registry.LocalMachine.DeleteSubKeyTree(MachineRoot, false);
+        Registry.ClassesRoot.DeleteSubKeyTree("VisualStudio.DTE.11.0", false);
+        Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\Microsoft\VisualStudio\11.0", false);
+        Registry.LocalMachine.DeleteSubKeyTree(MachineRoot.Replace("16.0", "11.0"), false);
     }
 
     [Fact]
@@ -63,5 +66,27 @@ public sealed class VsRegistrarTests : IDisposable
 
         registrar.Mode = VsRegistrar.RegistrationMode.None;
         Assert.Throws<Exception>(() => registrar.Run());
+    }
+
+    [Fact]
+    public void InstallRunsWithoutAUserHiveAndPutsAn2012PackageInTheUserHiveOfItsVersion()
+    {
+        Registry.CurrentUser.DeleteSubKeyTree(userHive);
+        using (RegistryKey visualStudio = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio"))
+        {
+            if (visualStudio.SubKeyCount == 0)
+                Registry.CurrentUser.DeleteSubKey(@"SOFTWARE\Microsoft\VisualStudio");
+        }
+        registrar.Mode = VsRegistrar.RegistrationMode.Install;
+        registrar.Run();
+
+        Assert.Equal(VsRegistrar.RegistrationResult.Success, registrar.Result);
+
+        Registry.ClassesRoot.CreateSubKey("VisualStudio.DTE.11.0").Close();
+        registrar.include2019 = false;
+        registrar.include2012 = true;
+        registrar.Run();
+
+        Assert.NotNull(Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\11.0\Packages\" + PackageName));
     }
 }
