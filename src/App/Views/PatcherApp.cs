@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Windows;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace App.Views
 {
@@ -378,7 +379,7 @@ namespace App.Views
                         return;
                     }
 
-                    WriteFile(text.Replace(oldPrefix + key, newPrefix + key), stream);
+                    WriteFile(Regex.Replace(text, Regex.Escape(oldPrefix + key), match => newPrefix + key, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant), stream);
                 }
             }
             catch (Exception ex)
@@ -431,6 +432,7 @@ namespace App.Views
         protected override void OnStartup(StartupEventArgs e)
         {
             bool handled = false;
+            int exitCode = 0;
 
             if (e.Args.Length != 0)
             {
@@ -456,7 +458,7 @@ namespace App.Views
                         {
                             handled = true;
 
-                            RunCommandLine(e.Args);
+                            exitCode = RunCommandLine(e.Args);
                         }
                     }
                 }
@@ -465,7 +467,7 @@ namespace App.Views
             /* Quits after a command-line action */
             if (handled)
             {
-                Shutdown();
+                Shutdown(exitCode);
             }
             /* Or continues with the user interface */
             else
