@@ -174,8 +174,8 @@ namespace App.Views
             {
                 if (quoteComment)
                 {
-                    // Quote style drops the nearest ' at or before the token.
-                    for (int i = index; i > 0; i--)
+                    // Quote style drops the nearest ' at or before the token on its line.
+                    for (int i = index; i >= 0 && content[i] != '\n'; i--)
                     {
                         if (content[i] == '\'')
                         {
@@ -186,7 +186,7 @@ namespace App.Views
                 }
                 else
                 {
-                    for (int i = index; i > 0; i--)
+                    for (int i = index; i > 0 && content[i] != '\n'; i--)
                     {
                         if (content[i] == '/')
                         {
@@ -199,9 +199,9 @@ namespace App.Views
                 }
 
                 result = content.Replace(_searchToken, StringResolver.GetString(-646538252) + key + StringResolver.GetString(-646538268));
-                // Continues from the previous position in the text with comment marks already
+                // Continues after the previous position in the text with comment marks already
                 // removed.
-                index = content.IndexOf(_searchToken, index);
+                index = content.IndexOf(_searchToken, index + 1);
             }
 
             WriteText(result, stream);
@@ -256,7 +256,14 @@ namespace App.Views
 
         private async void ConvertButton_Click(object sender, RoutedEventArgs e)
         {
-            await ConvertTextAsync(PathTextBox.Text);
+            try
+            {
+                await ConvertTextAsync(PathTextBox.Text);
+            }
+            catch (Exception ex)
+            {
+                await VersionHelper.ShowMessageAsync(ex.Message, StringResolver.GetString(-646524560), MessageDialogStyle.Affirmative, null, MessageDialogResult.Affirmative);
+            }
         }
 
         private void PathTextBox_TextChanged(object sender, TextChangedEventArgs e)
