@@ -162,7 +162,7 @@ internal sealed partial class PluginHost
 
     /// <summary>
     /// Loads the plugin assembly once and creates its "frmMain" instance; later calls reuse the
-    /// cached type and only invoke refreshClasses, the refresh handler and the grid URL
+    /// cached instance and only invoke refreshClasses, the refresh handler and the grid URL
     /// subscription again.
     /// </summary>
     public void Initialize()
@@ -179,10 +179,10 @@ internal sealed partial class PluginHost
         var assemblyPrefix = VersionHelper.FormatPlatformPath(platformType, platformTypePosition.ToString());
         var dllPath = Path.Combine(GetDirectory().FullName, "Classes");
         dllPath = Path.Combine(dllPath, assemblyPrefix);
-        if (GetHostType() != null)
+        if (GetHostInstance() != null)
         {
-            // The handlers use GetHostInstance(), which is still null here if a previous load
-            // found "frmMain" but no parameterless constructor.
+            // The handlers use GetHostInstance(); a previous load that found "frmMain" but no
+            // parameterless constructor is retried below.
             this.InvokeEntry();
             this.InvokeHandler();
             this.AssemblySubscribeGridUrls();

@@ -33,15 +33,15 @@ namespace App.Views
 
         public void RefreshPlatforms() 
         {
-            // With the claim only the left (WinForms) column shows; otherwise the right takes its
-            // width and the left collapses.
+            // With the claim only the left (WinForms) column shows; otherwise the right takes the
+            // star width and the left collapses.
             if (VersionHelper.HasWindowsClaim())
             {
                 RightColumn.Width = new GridLength(0);
             }
             else
             {
-                RightColumn.Width = LeftColumn.Width;
+                RightColumn.Width = new GridLength(1, GridUnitType.Star);
                 LeftColumn.Width = new GridLength(0);
             }
             _isReplacing = true;

@@ -672,6 +672,7 @@ namespace App.Views
 			// -1 means "not found or lookup failed". Submit stops only on this value.
 			long userId = -1L;
 			bool isConnected = true;
+			bool searchFailed = false;
 			bool isValidEmail = VersionHelper.IsValidEmail(this.EmailBox.Text);
 			if (isValidEmail)
 			{
@@ -689,16 +690,21 @@ namespace App.Views
 							userId = user.Id.HasValue ? user.Id.Value : -1L;
 						}
 					}
-					catch
+					catch (Exception ex)
 					{
 						userId = -1L;
+						searchFailed = true;
+						if (showFailureMessage)
+						{
+							await VersionHelper.ShowMessageAsync(ex.Message, StringResolver.GetString(-646524560), MessageDialogStyle.Affirmative, null, MessageDialogResult.Affirmative);
+						}
 					}
 				}
 			}
 			this.OpenUserButton.IsEnabled = userId > 0L;
-			// Create is offered only for a well-formed email that produced no match. After a
-			// failed connection it is also enabled, since userId stays -1.
-			this.CreateUserButton.IsEnabled = isValidEmail && userId == -1L;
+			// Create is offered only for a well-formed email that produced no match, not after a
+			// failed search. After a failed connection it is also enabled, since userId stays -1.
+			this.CreateUserButton.IsEnabled = isValidEmail && userId == -1L && !searchFailed;
 			if (userId > 0L)
 			{
 				this.EmailBox.Background = Brushes.LightGreen;
@@ -708,7 +714,7 @@ namespace App.Views
 				this.EmailBox.Background = new SolidColorBrush(Color.FromRgb(245, 126, 133));
 				// The not-found dialog is suppressed when offline because the probe already
 				// reported the connection problem.
-				if (showFailureMessage & isConnected)
+				if (showFailureMessage & isConnected & !searchFailed)
 				{
 					this.ShowUserNotFound();
 				}
@@ -1041,7 +1047,15 @@ namespace App.Views
 			{
 				return;
 			}
-			ArticleSearchResults results = await this.zendesk.HelpCenter.Articles.SearchArticlesForAsync(this.SubjectBox.Text, string.Empty, string.Empty, string.Empty, string.Empty, null, null, null, null, null, null);
+			ArticleSearchResults results;
+			try
+			{
+				results = await this.zendesk.HelpCenter.Articles.SearchArticlesForAsync(this.SubjectBox.Text, string.Empty, string.Empty, string.Empty, string.Empty, null, null, null, null, null, null);
+			}
+			catch
+			{
+				return;
+			}
 			// The list is replaced on each search, and the panel is hidden when there are no
 			// results.
 			this.ArticleList.Items.Clear();
@@ -1131,7 +1145,7 @@ namespace App.Views
 				// Every item is inserted at index 0, so the final order from the top is the
 				// suggestions (last one first), then the ignore item, then the separator above the
 				// menu's own items.
-				textBox.ContextMenu.Items.Insert(0, new Separator());
+				textBox.ContextMenu.Items.Insert(0, new Separator { Tag = StringResolver.GetString(-646520116) });
 				MenuItem menuItem2 = this.CreateMenuItem(StringResolver.GetString(-646520097), EditingCommands.IgnoreSpellingError, textBox);
 				// The tag marks items added here so RemoveTaggedItems can take them out before the
 				// menu is next built.
@@ -1162,7 +1176,7 @@ namespace App.Views
 			// The loop walks backwards so RemoveAt does not shift the indexes still to be visited.
 			for (int i = contextMenu.Items.Count - 1; i >= 0; i--)
 			{
-				MenuItem menuItem = contextMenu.Items[i] as MenuItem;
+				FrameworkElement menuItem = contextMenu.Items[i] as FrameworkElement;
 				if (menuItem != null && menuItem.Tag != null)
 				{
 					contextMenu.Items.RemoveAt(i);
