@@ -16,7 +16,7 @@ namespace App.Views
         /// values.
         /// </summary>
         private bool _isReplacing;
-        private string _old;
+        private string _previousKey;
 
         #endregion Fields
 
@@ -45,20 +45,20 @@ namespace App.Views
                 LeftColumn.Width = new GridLength(0);
             }
             _isReplacing = true;
-            var kvpNXOpenConfig = WinFormsHandler.LoadPlatform(VersionHelper.PlatformType.WinForms, KeyTextBox.Text, ValueTextBox.Text);
-            var kvpWINConfig = WpfHandler.LoadPlatform(VersionHelper.PlatformType.WPF, KeyTextBox.Text, ValueTextBox.Text);
+            var winFormsConfig = WinFormsHandler.LoadPlatform(VersionHelper.PlatformType.WinForms, KeyTextBox.Text, ValueTextBox.Text);
+            var wpfConfig = WpfHandler.LoadPlatform(VersionHelper.PlatformType.WPF, KeyTextBox.Text, ValueTextBox.Text);
             bool changes = false;
             // WinForms values win; WPF's apply only when WinForms returns an empty key.
-            if (!String.IsNullOrEmpty(kvpNXOpenConfig.Item1))
+            if (!String.IsNullOrEmpty(winFormsConfig.Item1))
             {
-                KeyTextBox.Text = kvpNXOpenConfig.Item1;
-                ValueTextBox.Text = kvpNXOpenConfig.Item2;
+                KeyTextBox.Text = winFormsConfig.Item1;
+                ValueTextBox.Text = winFormsConfig.Item2;
                 changes = true;
             }
-            else if (!String.IsNullOrEmpty(kvpWINConfig.Item1))
+            else if (!String.IsNullOrEmpty(wpfConfig.Item1))
             {
-                KeyTextBox.Text = kvpWINConfig.Item1;
-                ValueTextBox.Text = kvpWINConfig.Item2;
+                KeyTextBox.Text = wpfConfig.Item1;
+                ValueTextBox.Text = wpfConfig.Item2;
                 changes = true;
             }
             _isReplacing = false;
@@ -66,19 +66,19 @@ namespace App.Views
             // One push after the guard is cleared, and only when a panel supplied values.
             if (changes)
             {
-                Validator(true);
+                PushIdentity(true);
             }
         }
 
-        private void Validator(bool value)
+        private void PushIdentity(bool changed)
         {
             if (_isReplacing)
             {
                 return;
             }
 
-            WinFormsHandler.SetIdentity(KeyTextBox.Text, ValueTextBox.Text, value);
-            WpfHandler.SetIdentity(KeyTextBox.Text, ValueTextBox.Text, value);
+            WinFormsHandler.SetIdentity(KeyTextBox.Text, ValueTextBox.Text, changed);
+            WpfHandler.SetIdentity(KeyTextBox.Text, ValueTextBox.Text, changed);
         }
         #endregion methods
 
@@ -87,22 +87,22 @@ namespace App.Views
         private void TSenderPathOrNXOpenPath_TextChanged(object sender, TextChangedEventArgs e)
         {
             // True only when the key crosses between blank and non-blank, e.g. "" to "A".
-            if ((String.IsNullOrWhiteSpace(_old) && !String.IsNullOrWhiteSpace(KeyTextBox.Text))
-                || (!String.IsNullOrWhiteSpace(_old) && String.IsNullOrWhiteSpace(KeyTextBox.Text)))
+            if ((String.IsNullOrWhiteSpace(_previousKey) && !String.IsNullOrWhiteSpace(KeyTextBox.Text))
+                || (!String.IsNullOrWhiteSpace(_previousKey) && String.IsNullOrWhiteSpace(KeyTextBox.Text)))
             {
-                Validator(true);
+                PushIdentity(true);
             }
             else
             {
-                Validator(false);
+                PushIdentity(false);
             }
             // Kept for the next change's comparison.
-            _old = KeyTextBox.Text;
+            _previousKey = KeyTextBox.Text;
         }
 
         private void NamespaceEntry_TextChanged(object sender, TextChangedEventArgs e)
         {
-            Validator(false);
+            PushIdentity(false);
         }
         #endregion eventhandlers
     }
