@@ -202,10 +202,10 @@ namespace App.Views
 				this.MessageText.Inlines.Add(StringResolver.GetString(-646520364));
 				this.MessageText.Inlines.Add(new LineBreak());
 				this.MessageText.Inlines.Add(StringResolver.GetString(-646520431));
-				Hyperlink hyperlink = new Hyperlink();
-				hyperlink.Inlines.Add(new Run(StringResolver.GetString(-646520438)));
-				hyperlink.Click += new RoutedEventHandler(this.OnReportLinkClick);
-				this.MessageText.Inlines.Add(hyperlink);
+				Hyperlink reportLink = new Hyperlink();
+				reportLink.Inlines.Add(new Run(StringResolver.GetString(-646520438)));
+				reportLink.Click += new RoutedEventHandler(this.OnReportLinkClick);
+				this.MessageText.Inlines.Add(reportLink);
 				this.MessageActions.Visibility = Visibility.Visible;
 			}
 			else if (this.accountState == AccountState.BothEnabled)
@@ -217,10 +217,10 @@ namespace App.Views
 				this.MessageText.Inlines.Add(new LineBreak());
 				this.MessageText.Inlines.Add(new LineBreak());
 				this.MessageText.Inlines.Add(StringResolver.GetString(-646520564));
-				Hyperlink hyperlink2 = new Hyperlink();
-				hyperlink2.Inlines.Add(new Run(StringResolver.GetString(-646520535)));
-				hyperlink2.Click += new RoutedEventHandler(this.OnHelpLinkClick);
-				this.MessageText.Inlines.Add(hyperlink2);
+				Hyperlink helpLink = new Hyperlink();
+				helpLink.Inlines.Add(new Run(StringResolver.GetString(-646520535)));
+				helpLink.Click += new RoutedEventHandler(this.OnHelpLinkClick);
+				this.MessageText.Inlines.Add(helpLink);
 				this.MessageText.Inlines.Add(StringResolver.GetString(-646517516));
 				this.MessageActions.Visibility = Visibility.Visible;
 			}
@@ -235,15 +235,15 @@ namespace App.Views
 				this.MessageText.Inlines.Add(new LineBreak());
 				this.MessageText.Inlines.Add(new LineBreak());
 				this.MessageText.Inlines.Add(StringResolver.GetString(-646520741));
-				Hyperlink hyperlink3 = new Hyperlink();
-				hyperlink3.Inlines.Add(new Run(StringResolver.GetString(-646520709)));
-				hyperlink3.Click += new RoutedEventHandler(this.OnRenewLinkClick);
-				this.MessageText.Inlines.Add(hyperlink3);
+				Hyperlink renewLink = new Hyperlink();
+				renewLink.Inlines.Add(new Run(StringResolver.GetString(-646520709)));
+				renewLink.Click += new RoutedEventHandler(this.OnRenewLinkClick);
+				this.MessageText.Inlines.Add(renewLink);
 				this.MessageText.Inlines.Add(StringResolver.GetString(-646520725));
-				Hyperlink hyperlink4 = new Hyperlink();
-				hyperlink4.Inlines.Add(new Run(StringResolver.GetString(-646520818)));
-				hyperlink4.Click += new RoutedEventHandler(this.OnContactLinkClick);
-				this.MessageText.Inlines.Add(hyperlink4);
+				Hyperlink contactLink = new Hyperlink();
+				contactLink.Inlines.Add(new Run(StringResolver.GetString(-646520818)));
+				contactLink.Click += new RoutedEventHandler(this.OnContactLinkClick);
+				this.MessageText.Inlines.Add(contactLink);
 				this.MessageText.Inlines.Add(StringResolver.GetString(-646517516));
 				this.MessageLabel.Content = status;
 			}
@@ -343,8 +343,7 @@ namespace App.Views
 			this.StatusDetailRun.Text = string.Empty;
 			if (!string.IsNullOrEmpty(this.StatusText.Text))
 			{
-				Run run = this.StatusDetailRun;
-				run.Text += Environment.NewLine;
+				this.StatusDetailRun.Text += Environment.NewLine;
 			}
 			// Submit starts disabled. It is re-enabled only in GracePeriod or in the modes handled
 			// by the default branch (for example Valid, NoOwner, OwnerMismatch), only when no
@@ -941,12 +940,12 @@ namespace App.Views
 			});
 		}
 
-		private bool HasRequiredFields(bool tryToResetTicketForm)
+		private bool HasRequiredFields(bool showMessage)
 		{
 			bool result;
 			if (string.IsNullOrEmpty(this.NameBox.Text) || string.IsNullOrEmpty(this.EmailBox.Text) || string.IsNullOrEmpty(this.SubjectBox.Text) || string.IsNullOrEmpty(this.DescriptionBox.Text) || string.IsNullOrEmpty(this.MajorVersionBox.Text) || string.IsNullOrEmpty(this.BuildVersionBox.Text) || string.IsNullOrEmpty(this.GetLicenseKey()))
 			{
-				if (tryToResetTicketForm)
+				if (showMessage)
 				{
 					this.ShowMissingFieldsMessage();
 				}
@@ -966,12 +965,11 @@ namespace App.Views
 
 		private void OnStatusLinkClick(object sender, RoutedEventArgs e)
 		{
-			PanelMode currentMode = this.mode;
 			// The status link opens the renewal page in GracePeriod and Expired, and the support
 			// site when Offline. In every other mode it does nothing.
-			if (currentMode != PanelMode.GracePeriod && currentMode != PanelMode.Expired)
+			if (this.mode != PanelMode.GracePeriod && this.mode != PanelMode.Expired)
 			{
-				if (currentMode != PanelMode.Offline)
+				if (this.mode != PanelMode.Offline)
 				{
 					return;
 				}
@@ -1146,16 +1144,16 @@ namespace App.Views
 				// suggestions (last one first), then the ignore item, then the separator above the
 				// menu's own items.
 				textBox.ContextMenu.Items.Insert(0, new Separator { Tag = StringResolver.GetString(-646520116) });
-				MenuItem menuItem2 = this.CreateMenuItem(StringResolver.GetString(-646520097), EditingCommands.IgnoreSpellingError, textBox);
+				MenuItem ignoreItem = this.CreateMenuItem(StringResolver.GetString(-646520097), EditingCommands.IgnoreSpellingError, textBox);
 				// The tag marks items added here so RemoveTaggedItems can take them out before the
 				// menu is next built.
-				menuItem2.Tag = StringResolver.GetString(-646520116);
-				textBox.ContextMenu.Items.Insert(0, menuItem2);
+				ignoreItem.Tag = StringResolver.GetString(-646520116);
+				textBox.ContextMenu.Items.Insert(0, ignoreItem);
 				foreach (string text in spellingError.Suggestions)
 				{
-					MenuItem menuItem3 = this.CreateMenuItem(text, EditingCommands.CorrectSpellingError, textBox);
-					menuItem3.Tag = StringResolver.GetString(-646520116);
-					textBox.ContextMenu.Items.Insert(0, menuItem3);
+					MenuItem suggestionItem = this.CreateMenuItem(text, EditingCommands.CorrectSpellingError, textBox);
+					suggestionItem.Tag = StringResolver.GetString(-646520116);
+					textBox.ContextMenu.Items.Insert(0, suggestionItem);
 				}
 			}
 		}
@@ -1196,10 +1194,9 @@ namespace App.Views
 
 		internal void StopRefreshTimer()
 		{
-			object obj = this.timerLock;
 			// The lock keeps two callers from disposing the same timer. One last Refresh saves the
 			// current state as the timer stops.
-			lock (obj)
+			lock (this.timerLock)
 			{
 				if (this.refreshTimer != null)
 				{
@@ -1282,18 +1279,18 @@ namespace App.Views
 					xmlDocument.XmlResolver = null;
 					xmlDocument.Load(path);
 					XmlNode xmlNode = xmlDocument.SelectSingleNode(StringResolver.GetString(-646520189));
-					XmlNode xmlNode2 = xmlNode.SelectSingleNode(StringResolver.GetString(-646520132));
-					if (xmlNode2 == null)
+					XmlNode draftNode = xmlNode.SelectSingleNode(StringResolver.GetString(-646520132));
+					if (draftNode == null)
 					{
-						xmlNode2 = this.GetOrCreateNode(xmlDocument, xmlNode, StringResolver.GetString(-646514174), null);
+						draftNode = this.GetOrCreateNode(xmlDocument, xmlNode, StringResolver.GetString(-646514174), null);
 					}
-					this.GetOrCreateNode(xmlDocument, xmlNode2, StringResolver.GetString(-646520148), DateTime.Now.ToString(StringResolver.GetString(-646520095)));
-					this.GetOrCreateNode(xmlDocument, xmlNode2, StringResolver.GetString(-646520227), this.SubjectBox.Text);
-					this.GetOrCreateNode(xmlDocument, xmlNode2, StringResolver.GetString(-646520241), this.DescriptionBox.Text);
+					this.GetOrCreateNode(xmlDocument, draftNode, StringResolver.GetString(-646520148), DateTime.Now.ToString(StringResolver.GetString(-646520095)));
+					this.GetOrCreateNode(xmlDocument, draftNode, StringResolver.GetString(-646520227), this.SubjectBox.Text);
+					this.GetOrCreateNode(xmlDocument, draftNode, StringResolver.GetString(-646520241), this.DescriptionBox.Text);
 					// LoadDraft splits this value on '|', so the separator used here has to
 					// produce that character.
 					string text = string.Join<FileInfo>(StringResolver.GetString(-646520195), this.Attachments.GetAttachments());
-					this.GetOrCreateNode(xmlDocument, xmlNode2, StringResolver.GetString(-646520219), text);
+					this.GetOrCreateNode(xmlDocument, draftNode, StringResolver.GetString(-646520219), text);
 					xmlDocument.Save(path);
 					result = true;
 				}
