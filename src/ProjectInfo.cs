@@ -302,7 +302,7 @@ public sealed class ProjectInfo
 
             string line;
             bool registrationClass = false;
-            bool guidPackageaccessible = false;
+            bool registrationPathFound = false;
             string folder;
             string file;
 
@@ -342,7 +342,7 @@ public sealed class ProjectInfo
                         // estrapolo la stringa di registrazione
                         if (line.Contains("public static string"))
                         {
-                            guidPackageaccessible = true;
+                            registrationPathFound = true;
 
                             int i = line.IndexOf("\"", StringComparison.InvariantCultureIgnoreCase);
                             // The path runs from the opening quote to the closing quote and
@@ -431,7 +431,7 @@ public sealed class ProjectInfo
                     throw new Exception("Non esiste la classe di registrazione per questo Package per Visual Studio!");
                 }
 
-                if (registrationClass && !guidPackageaccessible)
+                if (registrationClass && !registrationPathFound)
                 {
                     throw new Exception($"La classe di registrazione trovata non è per un Package per Vs!{Environment.NewLine}Compilare il progetto e rieseguire la ricerca.");
                 }

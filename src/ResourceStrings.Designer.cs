@@ -46,7 +46,7 @@ internal sealed class ResourceStrings {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Icon similar to (Icon).
     /// </summary>
-    internal static System.Drawing.Icon GetIconResource() {
+    internal static System.Drawing.Icon GetFaqIcon() {
         object obj = GetResourceManager().GetObject("FAQ", resourceCulture);
         return ((System.Drawing.Icon)(obj));
     }
@@ -54,7 +54,7 @@ internal sealed class ResourceStrings {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetBitmapResource() {
+    internal static System.Drawing.Bitmap GetHeaderBitmap() {
         object obj = GetResourceManager().GetObject("Header", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
@@ -62,7 +62,7 @@ internal sealed class ResourceStrings {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetAltBitmapResource() {
+    internal static System.Drawing.Bitmap GetHelpEmailBitmap() {
         object obj = GetResourceManager().GetObject("HelpEmail", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
@@ -70,7 +70,7 @@ internal sealed class ResourceStrings {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetSecondBitmapResource() {
+    internal static System.Drawing.Bitmap GetMovePropertiesPanelBitmap() {
         object obj = GetResourceManager().GetObject("MovePropertiesPanel", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }

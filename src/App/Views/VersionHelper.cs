@@ -50,7 +50,7 @@ namespace App.Views
 
 		private static int KeyLength = 26;
 
-		internal readonly static string[] TargetFileNames = (new string[] { "DllPath", "DirectoryName", "XMLFile", "CorDLL", "DefaultPropertyDir", "Directoryup", "dir2", "VGPlotPath", "UnitConversionDataPath", "DefaultPropertyFile" });
+		internal readonly static string[] TargetFileNames = new string[] { "DllPath", "DirectoryName", "XMLFile", "CorDLL", "DefaultPropertyDir", "Directoryup", "dir2", "VGPlotPath", "UnitConversionDataPath", "DefaultPropertyFile" };
 
 		private static RegistryKey RegistryRoot = Registry.CurrentUser;
 
@@ -161,16 +161,16 @@ namespace App.Views
 
 		internal async static Task<bool> ConfirmMissingDirectoryAsync(string path, bool showMessage)
 		{
-			bool flag = false;
+			bool exists = false;
 			if (!string.IsNullOrWhiteSpace(path) && Directory.Exists(path))
 			{
-				flag = true;
+				exists = true;
 			}
-			if (!flag && showMessage)
+			if (!exists && showMessage)
 			{
 				await ShowMessageAsync(StringResolver.GetString(-646515231), StringResolver.GetString(-646524560), MessageDialogStyle.Affirmative, null, MessageDialogResult.Affirmative);
 			}
-			return flag;
+			return exists;
 		}
 
 		internal static List<string> FindFilesRecursive(string directory, List<string> patterns)
@@ -670,18 +670,18 @@ namespace App.Views
 		internal static bool HandleShortKeyTextChanged(TextBox textBox, TextChangedEventArgs e)
 		{
 			string text = textBox.Text;
-			int num = 25;
+			int shortKeyLength = 25;
 			if (!string.IsNullOrEmpty(text) && e.Changes.Count((TextChange change) => true) > 0)
 			{
 				if (text.Length == 3 || text.Length == 9 || text.Length == 15 || text.Length == 20)
 				{
 					text += "-";
 				}
-				else if (text.Length > num)
+				else if (text.Length > shortKeyLength)
 				{
-					text = text.Substring(0, num);
+					text = text.Substring(0, shortKeyLength);
 				}
-				if (text.Length == num || (!text.Contains("-") && text.Length == num - 4))
+				if (text.Length == shortKeyLength || (!text.Contains("-") && text.Length == shortKeyLength - 4))
 				{
 					// Example: 21 characters without dashes become 4×"XXXXX-" plus 1 character,
 					// which is 25, the short-key length.
