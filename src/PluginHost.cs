@@ -28,8 +28,6 @@ internal sealed partial class PluginHost
     private string pluginPath;
     private string configPath;
 
-    #region public methods
-
     /// <summary>
     /// Order matters: the log is reset first so messages from the folder lookup are kept, and the
     /// plugin path and directory must be set before configPath is derived and Initialize runs.
@@ -46,17 +44,10 @@ internal sealed partial class PluginHost
         configPath = GetPluginPath().Replace(AppBranchCommon.FolderBranchPrefix, string.Empty).Replace("-" + PluginFolderName, string.Empty);
         Initialize();
     }
-    #endregion
-
-    #region indirect methods
 
     internal static string PluginFolderName = AppBranchCommon.EyeshotBranchProdefName;
 
     internal static string PluginFolderKey = VersionHelper.EscapePath(PluginFolderName);
-
-    #endregion
-
-    #region private properties
 
     public VersionHelper.PlatformType GetPlatform()
     {
@@ -304,8 +295,6 @@ internal sealed partial class PluginHost
         var m = hostType.GetMethod("refreshClasses");
         m.Invoke(this.GetHostInstance(), null);
     }
-
-    #endregion
 
     /// <summary>
     /// Item1 is the current branch name and Item2 the working folder; a non-empty message from the

@@ -8,8 +8,6 @@ using App.Views;
 /// </summary>
 public sealed class ProjectViewModel : ObservableObject
 {
-    #region public methods
-
     public ObservableCollection<ProjectInfo> ProjectList;
     private ProjectInfo selectedProject;
     private ObservableCollection<ProjectInfo> selectedProjects;
@@ -31,9 +29,6 @@ public sealed class ProjectViewModel : ObservableObject
     {
         this.Projects = items;
     }
-    #endregion
-
-    #region indirect methods
 
     public ObservableCollection<ProjectInfo> Projects
     {
@@ -133,5 +128,4 @@ public sealed class ProjectViewModel : ObservableObject
             RaisePropertyChanged("DevelopeVisibility");
         }
     }
-    #endregion
 }

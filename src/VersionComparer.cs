@@ -4,8 +4,6 @@ using System.Text.RegularExpressions;
 
 public sealed class VersionComparer : IComparer<string>
 {
-    #region public methods
-
     public VersionComparer()
     {
     }
@@ -27,9 +25,6 @@ public sealed class VersionComparer : IComparer<string>
         }
         return left.Length.CompareTo(right.Length);
     }
-    #endregion
-
-    #region indirect methods
 
     /// <summary>
     /// Splitting on every non-digit and joining drops the separators, e.g. "1.2.10" becomes "1210".
@@ -37,5 +32,4 @@ public sealed class VersionComparer : IComparer<string>
     public static string RemoveSeparators(string str) => string.Join(null, Regex.Split(str, "[^\\d]"));
 
     private static int[] ParseNumbers(string version) => Regex.Matches(version, "\\d+").Cast<Match>().Select(m => int.Parse(m.Value)).ToArray();
-    #endregion
 }
