@@ -201,10 +201,10 @@ internal sealed partial class PluginHost
         if (this.GetHostType() != null)
         {
             // Only a public parameterless constructor is looked up.
-            var ce = this.GetHostType().GetConstructor(new Type[0]);
-            if (ce != null)
+            var constructor = this.GetHostType().GetConstructor(new Type[0]);
+            if (constructor != null)
             {
-                this.hostInstance = ce.Invoke(new object[0]);
+                this.hostInstance = constructor.Invoke(new object[0]);
                 this.AssemblySubscribeGridUrls();
             }
             else
