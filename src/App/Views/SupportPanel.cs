@@ -1174,8 +1174,8 @@ namespace App.Views
 			// The loop walks backwards so RemoveAt does not shift the indexes still to be visited.
 			for (int i = contextMenu.Items.Count - 1; i >= 0; i--)
 			{
-				FrameworkElement menuItem = contextMenu.Items[i] as FrameworkElement;
-				if (menuItem != null && menuItem.Tag != null)
+				FrameworkElement item = contextMenu.Items[i] as FrameworkElement;
+				if (item != null && item.Tag != null)
 				{
 					contextMenu.Items.RemoveAt(i);
 				}
